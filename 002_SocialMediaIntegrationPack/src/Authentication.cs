@@ -47,9 +47,10 @@ namespace SocialMediaIntegrationPack
         //Determines if hashing needs to be performed before symmetrical encryption and decryption
         private const bool USE_HASHING = true;
         //Encrypted twitter-related consumer key, which allows specific application access twitter API.
-        private const string CONSUMER_KEY = @"YOUR_ENCRYPTED_CONSUMER_KEY";
-        //Encrypted twitter-related consumer key secret.
-        private const string CONSUMER_SECRET = @"YOUR_ENCRYPTED_CONSUMER_SECRET";
+        //This is Encrypt("YOUR_CONSUMER_KEY"): a deployer puts the encryption of their own key here.
+        private const string CONSUMER_KEY = @"/JXtf1/DXUwRRn8Ecbyg0cC77vo8srTH";
+        //Encrypted twitter-related consumer key secret: Encrypt("YOUR_CONSUMER_SECRET").
+        private const string CONSUMER_SECRET = @"/JXtf1/DXUxM7mcOiVycjnUtxF1J0it2";
         
         //Decrypted consumer key property
         private static string ConsumerKey

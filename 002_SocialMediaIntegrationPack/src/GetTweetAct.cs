@@ -63,6 +63,7 @@ namespace SocialMediaIntegrationPack
         /// <summary>
         /// Specify whether tweets are posted by public user or - privately
         /// </summary>
+        [ActivityInput("Type", Default = "User", Options = "User,Public")]
         public string Type
         {
             get { return type.ToString(); }

@@ -20,7 +20,7 @@ namespace SocialMediaIntegrationPack
         /// </summary>
         /// <value>The configuration.</value>
         [ActivityConfiguration]
-        public OAuthConfiguration Configuration { get; set; }
+        public TwitterConfiguration Configuration { get; set; }
 
         /// <summary>
         /// Gets or sets the response.

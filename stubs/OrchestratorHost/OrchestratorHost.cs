@@ -82,14 +82,15 @@ namespace OrchestratorHost
             foreach (PropertyInfo property in activity.GetType().GetProperties())
             {
                 var output = property.GetCustomAttribute<ActivityOutputAttribute>(true);
-                object value = output == null ? null : property.GetValue(activity);
-                IEnumerable list = value as IEnumerable;
-                foreach (object item in list == null || value is string ? new[] { value } : list.Cast<object>())
+                if (output == null)
                 {
-                    if (output != null)
-                    {
-                        Console.WriteLine((output.Name ?? property.Name) + ": " + Describe(item));
-                    }
+                    continue;
+                }
+                object value = property.GetValue(activity);
+                IEnumerable items = value is string || !(value is IEnumerable) ? new[] { value } : (IEnumerable)value;
+                foreach (object item in items)
+                {
+                    Console.WriteLine((output.Name ?? property.Name) + ": " + Describe(item));
                 }
             }
         }

@@ -23,7 +23,6 @@ namespace Microsoft.SystemCenter.Orchestrator.Integration
     [AttributeUsage(AttributeTargets.Class)]
     public class ActivityDataAttribute : Attribute
     {
-        public ActivityDataAttribute() { }
         public ActivityDataAttribute(string name) { Name = name; }
         public string Name { get; private set; }
     }

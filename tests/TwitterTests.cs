@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading;
 using SocialMediaIntegrationPack;
 using SocialMediaIntegrationPack.Properties;
@@ -41,6 +44,31 @@ public class TwitterTests : ServiceTest
     }
 
     [Fact]
+    public void DirectMessagesMonitorReportsAMessageThatArrivesJustAfterItsQuery()
+    {
+        string date = DateTime.UtcNow.AddMinutes(1).ToString("ddd MMM dd HH:mm:ss '+0000' yyyy", CultureInfo.InvariantCulture);
+        var monitor = new DirectMessagesMonitorAct { Configuration = Twitter("bob"), Attempts = "1", QueryType = "Inbox" };
+        using (Answer(200, "[]", "[{'id':9,'text':'Late','created_at':'" + date + "','sender_screen_name':'alice','recipient_screen_name':'bob'}]"))
+        {
+            monitor.Execute();
+            monitor.Execute();
+        }
+        Assert.Equal("Late", Assert.Single(monitor.Messages).Text);
+    }
+
+    [Fact]
+    public void AnOverloadOnEveryAttemptIsAnError()
+    {
+        using (Answer(503, "{}"))
+        {
+            var tweets = new GetTweetAct { Configuration = Twitter("alice"), Attempts = "2" };
+            Assert.Contains("503", Assert.Throws<Exception>(() => tweets.Execute()).Message);
+            var messages = new GetDirectMessagesAct { Configuration = Twitter("alice"), Attempts = "2" };
+            Assert.Contains("503", Assert.Throws<Exception>(() => messages.Execute()).Message);
+        }
+    }
+
+    [Fact]
     public void PostDirectMessageReportsRecipientAndIdAndReachesTheInbox()
     {
         Assert.Equal(string.Format(Resources.PostDirectMessageResponse, "bob", 3), Post("bob", "See you").Response);
@@ -76,6 +104,37 @@ public class TwitterTests : ServiceTest
         var notFound = new GetTweetAct { Configuration = Twitter("alice"), Attempts = "3" };
         notFound.Execute();
         Assert.Equal(0, notFound.TweetsFound);
+    }
+
+    /// <summary>
+    /// Points TWITTER_URL at a listener that answers with the status and the bodies in turn,
+    /// repeating the last one.
+    /// </summary>
+    private HttpListener Answer(int status, params string[] bodies)
+    {
+        var listener = new HttpListener();
+        listener.Prefixes.Add(Url + "answer/");
+        listener.Start();
+        Environment.SetEnvironmentVariable("TWITTER_URL", Url + "answer/");
+        new Thread(() =>
+        {
+            try
+            {
+                for (int served = 0; ; served++)
+                {
+                    HttpListenerResponse response = listener.GetContext().Response;
+                    response.StatusCode = status;
+                    byte[] body = Encoding.UTF8.GetBytes(bodies[Math.Min(served, bodies.Length - 1)]);
+                    response.OutputStream.Write(body, 0, body.Length);
+                    response.Close();
+                }
+            }
+            catch (Exception)
+            {
+                // the listener was closed
+            }
+        }) { IsBackground = true }.Start();
+        return listener;
     }
 
     private static PostDirectMessageAct Post(string user, string text)

@@ -93,7 +93,8 @@ namespace SocialMediaIntegrationPack
                     }
                     catch (TwitterQueryException ex)
                     {                        
-                        if (ex.HttpError.Contains("502") || ex.HttpError.Contains("503") || ex.HttpError.Contains("504") || ex.HttpError.Contains("509"))
+                        if (ex.HttpError != null && (ex.HttpError.Contains("502") || ex.HttpError.Contains("503") || ex.HttpError.Contains("504") || ex.HttpError.Contains("509"))
+                            && currentAttempts < attemptsNumber)
                         {
                             currentAttempts++;                            
                         }
@@ -149,7 +150,7 @@ namespace SocialMediaIntegrationPack
 
             var result = queryResult.ToList();
 
-            AfterSearchComplete(queryResult);
+            AfterSearchComplete(result.AsQueryable());
 
             return result;
         }

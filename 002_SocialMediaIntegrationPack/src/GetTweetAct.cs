@@ -156,8 +156,8 @@ namespace SocialMediaIntegrationPack
                 }
 
                 var completed = false;
-                // With Attempts = 3 the query runs at most three times: attempt goes 1, 2, 3, then
-                // 4 ends the loop.
+                // With Attempts = 3 the query runs at most three times: attempt goes 1, 2, 3, and
+                // the third failure goes to the outer handler.
                 int attempt = 1;
                 do
                 {
@@ -170,13 +170,13 @@ namespace SocialMediaIntegrationPack
                     catch (TwitterQueryException ex)
                     {
                         // Only these codes are treated as temporary and retried; any other query
-                        // error leaves the loop at once and goes to the outer handler.
+                        // error, or the last attempt's, leaves the loop at once and goes to the outer handler.
                         if (// error occured - incease attempts count
-                            ex.HttpError.Contains("502") //502: Bad Gateway: Twitter is down or being upgraded.
+                            ex.HttpError != null && (ex.HttpError.Contains("502") //502: Bad Gateway: Twitter is down or being upgraded.
                             || ex.HttpError.Contains("503") //503: Service Unavailable: The Twitter servers are up, but overloaded with requests. Try again later.
                             || ex.HttpError.Contains("504") //504: Gateway timeout: The Twitter servers are up, but the request couldn't be serviced due to some failure within our stack. Try again later.
-                            || ex.HttpError.Contains("509") //509: Bandwidth Limit Exceeded: The Twitter servers are up, but the request could not be serviced because of the monthly bandwidth limit being exceeded..
-                            )
+                            || ex.HttpError.Contains("509")) //509: Bandwidth Limit Exceeded: The Twitter servers are up, but the request could not be serviced because of the monthly bandwidth limit being exceeded..
+                            && attempt < attempts)
                         {
                             attempt++;
                         }
@@ -190,8 +190,6 @@ namespace SocialMediaIntegrationPack
                   
                
 
-                // If every try fails with a retryable code, the loop ends with completed still
-                // false and the activity reports zero tweets without raising an error.
                 TweetsFound = tweets.Count;
                 Tweets = tweets;
                 Response = String.Format(Resources.GetTweetAct_Run_Found_tweets, tweets.Count);

@@ -18,7 +18,7 @@ public class PackTests
     public void TheBuildWritesThePackWithEveryActivityAndDependency()
     {
         string configuration = Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')));
-        string pack = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_SocialMediaIntegrationPack/bin",
+        string pack = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../SocialMediaIntegrationPack/bin",
             configuration, "net48/SocialMediaIntegrationPack.oip");
         using (ZipArchive zip = ZipFile.OpenRead(pack))
         {

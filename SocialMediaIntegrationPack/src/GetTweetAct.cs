@@ -238,7 +238,7 @@ namespace SocialMediaIntegrationPack
         {
             // Type and Count choose the timeline and how many tweets one request asks for.
             Expression<Func<Status, bool>> fSearchExpression = t =>
-                (int)t.Type == (int)type && t.Count == tweetCount
+                t.Type == type && t.Count == tweetCount
                 && (!needEntities || t.IncludeEntities) //add IncludeEntities filter only if needEntities==true
                 //filter by #hashtag
                 && (string.IsNullOrEmpty(ByHashTag)
